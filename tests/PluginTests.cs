@@ -62,11 +62,13 @@ public class PluginTests(Loaded loaded) : IClassFixture<Loaded>
     LiteralTranslations.Ukrainian = true;
     new FejdStartup().SetupGui();
     Assert.False(LiteralTranslations.Ukrainian);
-    Assert.Equal("Stone Gate", Game.Localize("$stone ") + InnangardLocalization.Translate("innangard_gate"));
+    Assert.Equal("Stone", Game.Localize("$stone"));
+    Assert.Equal("Gate", InnangardLocalization.Translate("innangard_gate"));
     PlayerPrefs.SetString("language", "Ukrainian");
     new FejdStartup().SetupGui();
     Assert.True(LiteralTranslations.Ukrainian);
-    Assert.Equal("Камінь Брама", Game.Localize("$stone ") + InnangardLocalization.Translate("innangard_gate"));
+    Assert.Equal("Камінь", Game.Localize("$stone"));
+    Assert.Equal("Брама", InnangardLocalization.Translate("innangard_gate"));
   }
 
   [Fact]
